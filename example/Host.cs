@@ -71,7 +71,7 @@ public class Host
         Action input = (words.FirstOrDefault(), n.Length) switch
         {
             _ when n.Any(float.IsNaN) => null,
-            ("key", 0) => () => Input.anyKey = true,
+            ("key", 0) => () => Input.anyKey = Input.anyKeyDown = true,
             ("wait", 1) => () => { },
             ("close", 1) => () => Target().DestroyGO(),
             ("upload", 1) => () => Target().Upload(),
@@ -93,7 +93,7 @@ public class Host
         }
         int frames = words[0] == "wait" ? (int)MathF.Round(n[0] / FrameTime) : 1;
         for (int i = 0; i < frames; i++, input = null) Engine.Frame(FrameTime, input);
-        Input.anyKey = false;
+        Input.anyKey = Input.anyKeyDown = false;
         Print();
     }
 

@@ -94,8 +94,8 @@ public class _GameManager : MonoBehaviour
         }
         else
         {
-            // Any key on the menu, including after a loss, starts a new round.
-            if(Input.anyKey)
+            // Pressing any key on the menu, including after a loss, starts a new round.
+            if(Input.anyKeyDown)
             {
                 mainMenu.SetActive(false);
                 StartGame();

@@ -199,10 +199,11 @@ public static class Time
     public static float deltaTime { get; internal set; }
 }
 
-// Set by the host.
+// Set by the host: anyKey while a key or mouse button is held, anyKeyDown on the frame it is pressed.
 public static class Input
 {
     public static bool anyKey { get; set; }
+    public static bool anyKeyDown { get; set; }
     public static Vector3 mousePosition { get; set; }
 }
 

@@ -46,6 +46,7 @@ public class GameTests
         host.Run("key");
         Manager.startTimer = false;
         while (Manager.gameStarted) Spawn(Type.persistent);
+        Input.anyKey = true; // a mouse button still held, as in a drag, is no new press
         host.Run("wait 0.02");
         Assert.True(Manager.mainMenu.activeSelf);
         Assert.Equal(0, host.container.childCount);
